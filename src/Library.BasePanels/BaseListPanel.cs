@@ -1,4 +1,4 @@
-using PELDEBEX.Client.Access.Proxy; using PELDEBEX.Client.Actions; using PELDEBEX.Client.DragDrop; using PELDEBEX.Client.Framework; using PELDEBEX.Client.Framework.DragDrop; using PELDEBEX.Client.Framework.Default.EventArgs; using PELDEBEX.Client.Framework.Generic; using PELDEBEX.Client.Framework.Main.BusinessPanel.EventArgs; using PELDEBEX.ServerCluster.Common; using log4net; using System.Collections.Generic; using System.ComponentModel; using System.Linq; using System.Reflection;
+using PELDEBEX.Client.Access.Proxy; using PELDEBEX.Client.DragDrop; using PELDEBEX.Client.Framework; using PELDEBEX.Client.Framework.DragDrop; using PELDEBEX.Client.Framework.Default.EventArgs; using PELDEBEX.Client.Framework.Generic; using PELDEBEX.Client.Framework.Main.BusinessPanel.EventArgs; using PELDEBEX.ServerCluster.Common; using log4net; using System.Collections.Generic; using System.ComponentModel; using System.Linq; using System.Reflection;
 using PELDEBEX.Client.Framework.Base; using System;
 using Library.BasePanels.Components; using System.Windows.Forms;
 using PELDEBEX.Library.FormLibrary;

@@ -254,7 +254,7 @@ namespace Library.BasePanels
         /// </summary>
         public override void RegisterHandlers()
         {
-            Events.AddSupportedEvent("Main.PreviewPanel.Modules.ctrlPreview", "Main.PreviewPanel.EventKeys.PreviewPanelCreated", OnPanelCreated);
+            PELDEBEX.Client.Framework.Events.AddSupportedEvent("Main.PreviewPanel.Modules.ctrlPreview", "Main.PreviewPanel.EventKeys.PreviewPanelCreated", OnPanelCreated);
             ModuleInfoCollection.DefaultModule.AddSupportedEvent("Default.EventKeys.ConnectionStatus", OnConnectionStatus);
 
             AddSupportedAction<T, StandardKeys>(StandardKeys.Created, OnItemCreated);
@@ -1359,7 +1359,7 @@ namespace Library.BasePanels
             }
 
             // clear preview
-            Actions.PerformAction<T, StandardKeys>(m_viewModule, StandardKeys.Detach, this, null);
+            Actions.PerformAction<T, StandardKeys>(m_previewModule, StandardKeys.Detach, this, null);
 
             // perform normal screen operations
             m_lvwList.RemoveArgs(current);

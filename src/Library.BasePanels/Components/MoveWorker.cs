@@ -14,7 +14,7 @@ namespace Library.BasePanels.Components
             return string.Format(LanguageService.GetString("DragDrop.LinkExistsPrompt." + itemName), args.Item.BinaryFileFriendlyName, Entity.GetCurrentEntityName(this.m_associateArgs.MoveToEntity.EntityType, true, false), this.m_associateArgs.MoveToEntity.Name);
         }
 
-        protected override string GetConfitmMoveString(NewEventArgs<T> args)
+        protected override string GetConfirmMoveString(NewEventArgs<T> args)
         {
             string itemName = typeof(T).Name;
             string prompt = string.Format(LanguageService.GetString("DragDrop.ConfirmMovePrompt." + itemName), args.Item.BinaryFileFriendlyName, Entity.GetCurrentEntityName(this.m_associateArgs.MoveToEntity.EntityType, true, false), this.m_associateArgs.MoveToEntity.Name);

@@ -9,7 +9,7 @@ namespace Library.BasePanels.Components
         {
         }
 
-        private readonly ILog m_logger;
+        private readonly ILog m_logger = LogManager.GetLogger(System.Reflection.MethodBase.GetCurrentMethod().DeclaringType);
 
         void QueryWorker_WorkerCompleted(object sender, bool ifSuccessful, IList<NewEventArgs<T>> ret)
         {

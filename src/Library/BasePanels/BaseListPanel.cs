@@ -17,7 +17,6 @@ using PELDEBEX.Client.Framework.Main.BusinessPanel.EventArgs;
 using PELDEBEX.Client.Framework.Translation;
 using PELDEBEX.Client.Global;
 using PELDEBEX.Client.Language;
-using PELDEBEX.Client.Panel;
 using PELDEBEX.Library.FormLibrary;
 using PELDEBEX.Library.BaseWorker;
 using log4net;

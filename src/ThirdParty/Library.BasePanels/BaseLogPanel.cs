@@ -8,7 +8,6 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
-using DevExpress.Data;
 using DevExpress.Utils;
 using DevExpress.XtraBars;
 using DevExpress.XtraEditors;
@@ -19,7 +18,6 @@ using DevExpress.XtraTreeList.Columns;
 using PELDEBEX.Client.Access.Cache;
 using PELDEBEX.Client.Access.Proxy;
 using PELDEBEX.Client.Framework;
-using PELDEBEX.Client.Framework.Actions;
 using PELDEBEX.Client.Framework.Background.EventArgs;
 using PELDEBEX.Client.Framework.Background.Types;
 using PELDEBEX.Client.Framework.Business;
@@ -189,8 +187,8 @@ namespace PELDEBEX.Library.BasePanels
                 try
                 {
                     m_refreshWorker = GetLoadWorker();
-                    m_refreshWorker.Run(false, true, false, Global.FrmMain);
                     m_refreshWorker.WorkerCompleted += LoadWorker_WorkerCompleted;
+                    m_refreshWorker.Run(false, true, false, Global.FrmMain);
 
                     TimeCounter.ResetCount();
                 }
@@ -979,7 +977,7 @@ protected virtual QueryParam GetLoadParam()
                 }
 
                 var select = new SelectItemsArgs(entity.EntityType, new IEntityItem[] { item });
-                Actions.PerformAction(ActionConstant.ShowNavBarItem, ModuleConstant.Shell, Global.FrmMain, new ShowNavBarItemArgs(navBarType));
+                Actions.PerformAction(ModuleConstant.Shell, ActionConstant.ShowNavBarItem, Global.FrmMain, new ShowNavBarItemArgs(navBarType));
                 ModuleInfoCollection.InstanceOf()[ModuleConstant.ENTITY_BUSINESS].PrimaryModule.PerformAction(StandardKeys.Select, this,select);
             }
             catch (Exception ex)
@@ -995,7 +993,7 @@ protected virtual QueryParam GetLoadParam()
             var args = (AssociateEventArgs<T>)e;
             try
             {
-                var worker = new AssociateWorker<T>(m_lvwList, ItemType);
+                var worker = new AssociateWorker<T>(m_lvwList, Server.ItemRelationDB, Server.ItemNewDB, ItemType);
                 worker.Run(args, true, true, Global.FrmMain);
             }
             catch (Exception ex)
@@ -1020,7 +1018,7 @@ protected virtual QueryParam GetLoadParam()
                 return null;
             m_lvwList.AddArgs(args);
             var list = new List<RequestInfo> {new RequestInfo(m_lvwList, RequestType.Add, ItemType, args.Item.ItemId, null, args)};
-            Actions.PerformAction(ActionConstant.Request, ModuleConstant.Main, typeof (T).Name + ActionConstant.Request, new RequestEventArgs(list));
+            Actions.PerformAction(ModuleConstant.Main, ActionConstant.Request, typeof (T).Name + ActionConstant.Request, new RequestEventArgs(list));
             return null;
         }
 
@@ -1044,7 +1042,7 @@ protected virtual QueryParam GetLoadParam()
             else
             {
                 var list = new List<RequestInfo> { new RequestInfo(m_lvwList, RequestType.Add, ItemType, oldArgs.Item.ItemId, null, oldArgs) };
-                Actions.PerformAction(ActionConstant.Request, ModuleConstant.Main, typeof(T) + ActionConstant.Request, new RequestEventArgs(list));
+                Actions.PerformAction(ModuleConstant.Main, ActionConstant.Request, typeof(T) + ActionConstant.Request, new RequestEventArgs(list));
             }
 
             m_lvwList.UpdateArgs(args, false, true);
@@ -1055,7 +1053,7 @@ protected virtual QueryParam GetLoadParam()
             }
             {
                 var list = new List<RequestInfo> { new RequestInfo(m_lvwList, RequestType.Update, ItemType, oldArgs.Item.ItemId, null, oldArgs) };
-                Actions.PerformAction(ActionConstant.Request, ModuleConstant.Main, typeof(T) + ActionConstant.Request, new RequestEventArgs(list));
+                Actions.PerformAction(ModuleConstant.Main, ActionConstant.Request, typeof(T) + ActionConstant.Request, new RequestEventArgs(list));
 
             }
             return null;
@@ -1073,7 +1071,7 @@ protected virtual QueryParam GetLoadParam()
                 File.Delete(arg.BinaryFilePath);
                 arg.BinaryFilePath = null;
             }
-            Actions.PerformAction<T, StandardKeys>(m_viewModule, StandardKeys.Clear, this, null);
+            Actions.PerformAction<T, StandardKeys>(m_previewModule, StandardKeys.Clear, this, null);
 
             m_lvwList.RemoveArgs(arg);
             return null;

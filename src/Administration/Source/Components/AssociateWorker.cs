@@ -5,7 +5,6 @@ using System.Windows.Forms;
 
 using PELDEBEX.ServerCluster.Common;
 using PELDEBEX.Library.BaseTreeList;
-using PELDEBEX.Client.Framework.ExceptionManagement;
 using PELDEBEX.Client.Framework.Default;
 using PELDEBEX.Client.Framework.Default.EventArgs;
 using PELDEBEX.Client.Framework.Generic;
@@ -16,7 +15,6 @@ using PELDEBEX.Client.Access.Proxy;
 using PELDEBEX.Client.Language;
 using PELDEBEX.Client.Framework;
 using PELDEBEX.Library.CommonLibrary;
-using PELDEBEX.Client.Framework.Archive.Default.EventArgs;
 using log4net;
 using PELDEBEX.Library.ClientLibrary;
 using System.Reflection;
