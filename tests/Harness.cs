@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
@@ -8,6 +9,9 @@ using System.Windows.Forms;
 using Example;
 using PELDEBEX.Client.Global;
 using PELDEBEX.Client.Language;
+using PELDEBEX.Client.Framework.Generic;
+using PELDEBEX.Library.BaseTreeList;
+using PELDEBEX.ServerCluster.Common;
 using ServerStandIn;
 using Xunit;
 
@@ -16,28 +20,47 @@ using Xunit;
 namespace Tests
 {
     /// <summary>
-    /// runs a test on a UI thread of its own and pumps its messages
+    /// runs the tests on the UI thread and pumps its messages
     /// </summary>
     internal static class Ui
     {
-        public static void Run(Action test)
+        private static readonly BlockingCollection<Action> s_tests = new BlockingCollection<Action>();
+
+        static Ui()
         {
-            Exception error = null;
             Thread thread = new Thread(() =>
             {
                 SynchronizationContext.SetSynchronizationContext(new WindowsFormsSynchronizationContext());
-                try
-                {
+                foreach (Action test in s_tests.GetConsumingEnumerable())
                     test();
-                }
-                catch (Exception ex)
-                {
-                    error = ex;
-                }
             });
+            thread.IsBackground = true;
             thread.SetApartmentState(ApartmentState.STA);
             thread.Start();
-            thread.Join();
+        }
+
+        /// <summary>
+        /// runs the test on the UI thread (one for all tests: WinForms on Mono keeps to one)
+        /// </summary>
+        public static void Run(Action test)
+        {
+            Exception error = null;
+            using (ManualResetEventSlim done = new ManualResetEventSlim())
+            {
+                s_tests.Add(() =>
+                {
+                    try
+                    {
+                        test();
+                    }
+                    catch (Exception ex)
+                    {
+                        error = ex;
+                    }
+                    done.Set();
+                });
+                done.Wait();
+            }
             if (error != null)
                 ExceptionDispatchInfo.Capture(error).Throw();
         }
@@ -59,6 +82,37 @@ namespace Tests
             while (!condition() && DateTime.Now < end)
                 Pump(20);
             Assert.True(condition(), "timed out waiting for " + what);
+        }
+
+        /// <summary>
+        /// the names shown in a list, in order
+        /// </summary>
+        public static string[] Names(ctrlBaseTreeList<NewEventArgs<Document>> list)
+        {
+            return list.Nodes.Where(n => n.Visible).Select(n => (string)n.GetValue(DocumentColumns.Name)).ToArray();
+        }
+
+        /// <summary>
+        /// selects the rows of the names as a user would
+        /// </summary>
+        public static void Select(ctrlBaseTreeList<NewEventArgs<Document>> list, params string[] names)
+        {
+            list.Selection.Set(list.Nodes.Where(n => names.Contains((string)n.GetValue(DocumentColumns.Name))));
+            Pump();
+        }
+
+        /// <summary>
+        /// the tool bar button of the caption
+        /// </summary>
+        public static ToolStripItem Button(Control panel, string caption)
+        {
+            return panel.Controls.Cast<Control>().SelectMany(c => c.Controls.OfType<ToolStrip>()).SelectMany(s => s.Items.Cast<ToolStripItem>()).First(i => i.Text == caption);
+        }
+
+        public static void Click(Control panel, string caption)
+        {
+            Button(panel, caption).PerformClick();
+            Pump();
         }
 
         /// <summary>
@@ -121,10 +175,25 @@ namespace Tests
             Form = new MainForm();
             Global.FrmMain = Form;
             Form.Show();
-            Ui.WaitFor(() => Form.LogG.TreeList.Nodes.Count == 4 && Form.LogP.TreeList.Nodes.Count == 4 && Form.ListG.TreeList.Nodes.Count == 2 && Form.ListP.TreeList.Nodes.Count == 2, "the panels to load");
+            Ui.WaitFor(() => Form.LogG.TreeList.Nodes.Count == 4 && Form.LogP.TreeList.Nodes.Count == 4 && Form.ListG.TreeList.Nodes.Count == 2 && Form.ListP.TreeList.Nodes.Count == 2, "the panels to load " + Form.LogG.TreeList.Nodes.Count + Form.LogP.TreeList.Nodes.Count + Form.ListG.TreeList.Nodes.Count + Form.ListP.TreeList.Nodes.Count);
         }
 
         public ServerStub Server { get; private set; }
+
+        public IEntityItem Entity(EntityType entityType, int id)
+        {
+            return Server.GetEntityItem(new EntityBase(entityType, id));
+        }
+
+        /// <summary>
+        /// a new document of the login user on the server
+        /// </summary>
+        public NewEventArgs<Document> AddDocument(ItemType itemType, int id, string name)
+        {
+            Document document = new Document(itemType, id, name, new DateTime(2026, 12, id));
+            Server.Items<Document>(itemType).Add(document, Program.LoginUserId);
+            return new NewEventArgs<Document>(document, Program.LoginUserId, true);
+        }
         public MainForm Form { get; private set; }
 
         public static App Start()
@@ -137,6 +206,46 @@ namespace Tests
             Form.Close();
             Form.Dispose();
             Ui.Pump(20);
+        }
+    }
+}
+
+namespace Tests
+{
+    /// <summary>
+    /// a module that only a test needs: records the actions it gets
+    /// </summary>
+    public abstract class Receiver : PELDEBEX.Client.Framework.BaseUserControl
+    {
+        public List<string> Keys { get; } = new List<string>();
+        public List<EventArgs> Received { get; } = new List<EventArgs>();
+
+        protected void Handle<T, K>(K key)
+        {
+            AddSupportedAction<T, K>(key, (k, sender, e) =>
+            {
+                Keys.Add(k);
+                Received.Add(e);
+                return null;
+            });
+        }
+
+        /// <summary>
+        /// registers the module and creates its instance
+        /// </summary>
+        public static T Start<T>(string module) where T : Receiver, new()
+        {
+            PELDEBEX.Client.Framework.ModuleInfoCollection.InstanceOf().Add(module, typeof(T));
+            return new T();
+        }
+    }
+
+    public class BackgroundManager : Receiver
+    {
+        public BackgroundManager()
+        {
+            Handle<object, string>("Background.SupportedKeys.AddRequests");
+            Handle<object, string>(PELDEBEX.Client.Framework.ActionConstant.Request);
         }
     }
 }

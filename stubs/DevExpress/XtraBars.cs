@@ -381,7 +381,7 @@ namespace DevExpress.XtraBars
     {
     }
 
-    /// <summary>An entry with a check mark; a click does not toggle it (the handler sets Checked).</summary>
+    /// <summary>An entry with a check mark; a click toggles it before ItemClick is raised.</summary>
     public class BarCheckItem : BarBaseButtonItem
     {
         public bool Checked
@@ -394,6 +394,7 @@ namespace DevExpress.XtraBars
 
         internal override void OnPress()
         {
+            Down = !Down;
         }
     }
 
