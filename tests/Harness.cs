@@ -85,6 +85,14 @@ namespace Tests
         }
 
         /// <summary>
+        /// the list of a panel
+        /// </summary>
+        public static ctrlBaseTreeList<NewEventArgs<Document>> List(Control panel)
+        {
+            return ((ITreeListHost<NewEventArgs<Document>>)panel).TreeList;
+        }
+
+        /// <summary>
         /// the names shown in a list, in order
         /// </summary>
         public static string[] Names(ctrlBaseTreeList<NewEventArgs<Document>> list)
