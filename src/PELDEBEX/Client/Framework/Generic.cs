@@ -89,12 +89,13 @@ namespace PELDEBEX.Client.Framework.Generic
         Parent,
         Clear,
         Select,
+        Properties,
+        RefreshList,
+
         /// <summary>
         /// name of Associate in the PELDEBEX.Library panels
         /// </summary>
-        ADD = Associate,
-        Properties,
-        RefreshList
+        ADD = Associate
     }
 
     /// <summary>
