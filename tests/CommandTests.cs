@@ -138,6 +138,7 @@ namespace Tests
                         Assert.Equal("Tên", Ui.List(panel).Columns[DocumentColumns.Name].Caption);
                     }
                     Assert.Equal("Error", LanguageService.GetString("Caption.Error"));
+                    Assert.Equal("No.Such.Key", LanguageService.GetString("No.Such.Key"));
                     LanguageService.Language = LanguageService.DefaultLanguage;
                     Assert.Equal("Name", app.Form.LogP.TreeList.Columns[DocumentColumns.Name].Caption);
                 }

@@ -135,6 +135,9 @@ namespace Tests
                     Ui.Raise(app.Form.ListP.TreeList, "OnDragOver", over);
                     Assert.Equal(DragDropEffects.Copy, over.Effect);
 
+                    DataObject text = new DataObject(DataFormats.Text, "Offer.pdf");
+                    Assert.Equal(DragDropEffects.None, PELDEBEX.Client.DragDrop.Facade.GetDropEffect(app.Form.ListP, new DragEventArgs(text, 0, 0, 0, DragDropEffects.All, DragDropEffects.None), null));
+
                     Global.LoginUserId = Program.OtherUserId;
                     Ui.Raise(app.Form.ListP.TreeList, "OnDragOver", over);
                     Assert.Equal(DragDropEffects.None, over.Effect);
@@ -157,8 +160,11 @@ namespace Tests
                         DragItem<Document> copied = (DragItem<Document>)Clipboard.GetDataObject().GetData(typeof(DragItem<Document>));
                         Assert.Equal(new[] { "Offer.pdf", "Order confirmation.pdf" }, copied.Args.Select(a => a.Item.BinaryFileFriendlyName));
                         Assert.Equal(2, copied.FromEntity.Id);
+                        Assert.Equal(CopyType.Copy, copied.CopyType);
                     }
-                    Assert.Equal(EntityType.Part, ((DragItem<Document>)Clipboard.GetDataObject().GetData(typeof(DragItem<Document>))).FromEntity.EntityType);
+                    DragItem<Document> copiedP = (DragItem<Document>)Clipboard.GetDataObject().GetData(typeof(DragItem<Document>));
+                    Assert.Equal(EntityType.Part, copiedP.FromEntity.EntityType);
+                    Assert.Equal(DragDropAction.Drop, copiedP.Action);
                 }
             });
         }

@@ -11,7 +11,6 @@ namespace PELDEBEX.Client.Framework.Default
     public static class EventKeys
     {
         public const string ItemUpdated = "Default.EventKeys.ItemUpdated";
-        public const string ConnectionStatus = "Default.EventKeys.ConnectionStatus";
         public const string UnreadCount = "Default.EventKeys.UnreadCount";
     }
 }
@@ -98,12 +97,9 @@ namespace PELDEBEX.Client.Framework.Default.EventArgs
         public ItemUpdatedEventArgs(List<TArgs> args, ItemUpdatedType type)
         {
             Args = args;
-            Type = type;
         }
 
         public IList<TArgs> Args { get; private set; }
-
-        public ItemUpdatedType Type { get; private set; }
     }
 
     /// <summary>
@@ -113,14 +109,7 @@ namespace PELDEBEX.Client.Framework.Default.EventArgs
     {
         public LoadingEventArgs(string name, System.DateTime timestamp, long total, long current)
         {
-            Name = name;
-            Total = total;
-            Current = current;
         }
-
-        public string Name { get; private set; }
-        public long Total { get; private set; }
-        public long Current { get; private set; }
     }
 
     /// <summary>
@@ -149,11 +138,9 @@ namespace PELDEBEX.Client.Framework.Default.EventArgs
     {
         public UnreadCountEventArgs(ItemType itemType, int count)
         {
-            ItemType = itemType;
             Count = count;
         }
 
-        public ItemType ItemType { get; private set; }
         public int Count { get; private set; }
     }
 }

@@ -110,11 +110,22 @@ namespace PELDEBEX.Client.Framework
         #region Overrides
 
         /// <summary>
-        /// once shown, raises FullyPainted on a timer tick: timer messages come after the paint messages
+        /// once shown, FullyPainted is raised on a timer tick: timer messages come after the paint messages
         /// </summary>
         protected override void OnVisibleChanged(EventArgs e)
         {
             base.OnVisibleChanged(e);
+            WaitForPainting();
+        }
+
+        protected override void OnHandleCreated(EventArgs e)
+        {
+            base.OnHandleCreated(e);
+            WaitForPainting();
+        }
+
+        private void WaitForPainting()
+        {
             if (m_ifPainted || !Visible || !IsHandleCreated)
                 return;
 
@@ -198,7 +209,7 @@ namespace PELDEBEX.Client.Framework
         /// </summary>
         public ModuleInfo Add(string moduleId, Type controlType)
         {
-            ModuleInfo info = new ModuleInfo(moduleId, controlType);
+            ModuleInfo info = new ModuleInfo(controlType);
             lock (m_modules)
                 m_modules[moduleId] = info;
             return info;
@@ -230,13 +241,10 @@ namespace PELDEBEX.Client.Framework
     {
         private readonly List<IModule> m_instances = new List<IModule>();
 
-        internal ModuleInfo(string id, Type controlType)
+        internal ModuleInfo(Type controlType)
         {
-            Id = id;
             ControlType = controlType;
         }
-
-        public string Id { get; private set; }
 
         public Type ControlType { get; private set; }
 

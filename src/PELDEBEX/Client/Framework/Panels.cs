@@ -48,11 +48,9 @@ namespace PELDEBEX.Client.Framework.Main.BusinessPanel.EventArgs
     {
         public SelectItemsArgs(EntityType type, IEntityItem[] items)
         {
-            Type = type;
             Items = items;
         }
 
-        public EntityType Type { get; private set; }
         public IEntityItem[] Items { get; private set; }
     }
 }
@@ -127,18 +125,10 @@ namespace PELDEBEX.Client.Framework.Background.Types
     {
         public RequestInfo(object treeList, RequestType type, ItemType itemType, int itemId, object parameter, object args)
         {
-            TreeList = treeList;
             Type = type;
-            ItemType = itemType;
-            ItemId = itemId;
-            Args = args;
         }
 
-        public object TreeList { get; private set; }
         public RequestType Type { get; private set; }
-        public ItemType ItemType { get; private set; }
-        public int ItemId { get; private set; }
-        public object Args { get; private set; }
     }
 }
 
