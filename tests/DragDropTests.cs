@@ -35,8 +35,8 @@ namespace Tests
                 using (App app = App.Start())
                 {
                     Ui.Select(app.Form.LogG.TreeList, "Invoice.pdf");
+                    Ui.WaitFor(() => app.Form.Preview.Current != null && app.Form.Preview.Current.BinaryFileFriendlyName == "Invoice.pdf", "the download");
                     Assert.Equal(ItemType.OpenOrder, app.Form.Preview.Current.ItemType);
-                    Assert.Equal("Invoice.pdf", app.Form.Preview.Current.BinaryFileFriendlyName);
                     app.Form.LogG.TreeList.FocusedNode = null;
                     ModuleInfoCollection.DefaultModule.RaiseSupportedEvent("Main.PreviewPanel.EventKeys.PreviewPanelCreated", null, null);
                     Ui.Pump();
@@ -76,7 +76,7 @@ namespace Tests
                     app.Form.ListG.ShowEntity(app.Entity(EntityType.SubItem, 3), app.Entity(EntityType.SubItem, 2));
                     Ui.Pump();
                     Drop(app.Form.ListG, invoiceG, false);
-                    Ui.Pump(300);
+                    Ui.WaitFor(() => Ui.Names(app.Form.ListG.TreeList).Length == 2, "the G list");
                     Assert.True(Related(app, EntityType.SubItem, 2, ItemType.OpenOrder, 4) && Related(app, EntityType.SubItem, 3, ItemType.OpenOrder, 4));
                     Assert.Equal(new[] { "Delivery note.pdf", "Invoice.pdf" }, Ui.Names(app.Form.ListG.TreeList));
                     Drop(app.Form.ListG, new DragItem<Document>(Program.LogModuleG, new[] { invoiceG }), false);
@@ -87,7 +87,7 @@ namespace Tests
                     Ui.Pump();
                     NewEventArgs<Document> invoiceP = app.Form.LogP.TreeList.FindArgs("Binary:4");
                     Drop(app.Form.ListP.TreeList, new DragItem<Document>(Program.LogModuleP, new[] { invoiceP }), false);
-                    Ui.Pump(300);
+                    Ui.WaitFor(() => Ui.Names(app.Form.ListP.TreeList).Length == 2, "the P list");
                     Assert.True(Related(app, EntityType.Part, 2, ItemType.Binary, 4) && Related(app, EntityType.Part, 3, ItemType.Binary, 4));
                     Assert.Equal(new[] { "Delivery note.pdf", "Invoice.pdf" }, Ui.Names(app.Form.ListP.TreeList));
                     Assert.Equal(5, dialogs.Texts.Count);

@@ -35,7 +35,7 @@ namespace Tests
                     // the focused item changes: its row and the preview follow
                     var renamed = new NewEventArgs<Document>(new Document(itemType, 1, "Offer v2.pdf", DateTime.Now), Program.LoginUserId, true);
                     Actions.PerformAction<Document, StandardKeys>(module, updated, null, renamed);
-                    Ui.Pump(300);
+                    Ui.WaitFor(() => app.Form.Preview.Current.BinaryFileFriendlyName == "Offer v2.pdf", "the preview");
                     Assert.Equal("Offer v2.pdf", Ui.Names(list)[0]);
                     Assert.Equal("Offer v2.pdf", app.Form.Preview.Current.BinaryFileFriendlyName);
                     Assert.Contains(updatedRequest, background.Received.Cast<RequestEventArgs>().Select(r => r.Requests.Single().Type));

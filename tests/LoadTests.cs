@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using Example;
 using PELDEBEX.Client.Framework;
 using PELDEBEX.Client.Framework.Default;
@@ -50,8 +51,7 @@ namespace Tests
                     // P: the request changes while the first one loads
                     app.Form.ListP.ShowEntity(app.Entity(EntityType.Part, 3), app.Entity(EntityType.Hardware, 1));
                     app.Form.ListP.ShowEntity(app.Entity(EntityType.Part, 2), app.Entity(EntityType.Hardware, 1));
-                    Ui.Pump(500);
-                    Assert.Equal(new[] { "Offer.pdf", "Order confirmation.pdf" }, Ui.Names(app.Form.ListP.TreeList));
+                    Ui.WaitFor(() => Ui.Names(app.Form.ListP.TreeList).SequenceEqual(new[] { "Offer.pdf", "Order confirmation.pdf" }), "the P list");
                 }
             });
         }
@@ -89,9 +89,7 @@ namespace Tests
                     app.Server.Insert(new ItemRelation(EntityType.Part, 2, ItemType.Binary, 4, ItemDirection.None));
                     ModuleInfoCollection.DefaultModule.RaiseSupportedEvent(EventKeys.ItemUpdated, null, new ItemUpdatedEventArgs<NewEventArgs<Document>>(new List<NewEventArgs<Document>> { invoiceG }));
                     ModuleInfoCollection.DefaultModule.RaiseSupportedEvent(StandardModule.ITEM_UPDATED, null, new ItemUpdatedEventArgs<NewEventArgs<Document>>(new List<NewEventArgs<Document>> { invoiceP }));
-                    Ui.Pump(500);
-                    Assert.Contains("Invoice.pdf", Ui.Names(app.Form.ListG.TreeList));
-                    Assert.Contains("Invoice.pdf", Ui.Names(app.Form.ListP.TreeList));
+                    Ui.WaitFor(() => Ui.Names(app.Form.ListG.TreeList).Contains("Invoice.pdf") && Ui.Names(app.Form.ListP.TreeList).Contains("Invoice.pdf"), "the lists");
                 }
             });
         }
