@@ -141,6 +141,18 @@ namespace Tests
                     Global.LoginUserId = Program.OtherUserId;
                     Ui.Raise(app.Form.ListP.TreeList, "OnDragOver", over);
                     Assert.Equal(DragDropEffects.None, over.Effect);
+
+                    // the P panel itself, off its rows, is no way around the check
+                    using (Dialogs dialogs = new Dialogs(DialogResult.Yes))
+                    {
+                        DragEventArgs overPanel = new DragEventArgs(data, 0, 0, 0, DragDropEffects.All, DragDropEffects.None);
+                        Ui.Raise(app.Form.ListP, "OnDragOver", overPanel);
+                        Assert.Equal(DragDropEffects.None, overPanel.Effect);
+                        Drop(app.Form.ListP, new DragItem<Document>(Program.LogModuleP, new[] { app.Form.LogP.TreeList.FindArgs("Binary:4") }), false);
+                        Ui.Pump();
+                        Assert.Empty(dialogs.Texts);
+                        Assert.False(Related(app, EntityType.Part, 2, ItemType.Binary, 4));
+                    }
                     Global.LoginUserId = Program.LoginUserId;
                 }
             });

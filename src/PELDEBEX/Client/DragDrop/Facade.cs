@@ -23,22 +23,22 @@ namespace PELDEBEX.Client.DragDrop
 
         public static void addSupportedDrop(Control target, Type dataType, int priority, string moduleId, string key, DropEffectDelegate effect, DropActionDelegate action)
         {
-            Add(target, dataType, false, priority, effect, action);
+            Add(target, dataType, false, true, priority, effect, action);
         }
 
         public static void addSupportedDrop(Control target, Type dataType, DropType dropType, int priority, string moduleId, string key, DropEffectDelegate effect, DropActionDelegate action)
         {
-            Add(target, dataType, dropType == DropType.MoveDrop, priority, effect, action);
+            Add(target, dataType, dropType == DropType.MoveDrop, true, priority, effect, action);
         }
 
         public static void AddSupportedDrop(Control target, Type dataType, int priority, string moduleId, string key, DropEffectDelegate effect, DropActionDelegate action)
         {
-            Add(target, dataType, false, priority, effect, action);
+            Add(target, dataType, false, false, priority, effect, action);
         }
 
         public static void AddSupportedDrop(Control target, Type dataType, DragDropAction dropAction, int priority, string moduleId, string key, DropEffectDelegate effect, DropActionDelegate action)
         {
-            Add(target, dataType, dropAction == DragDropAction.Move, priority, effect, action);
+            Add(target, dataType, dropAction == DragDropAction.Move, false, priority, effect, action);
         }
 
         public static void removeSupportedDrop(Control target)
@@ -81,11 +81,15 @@ namespace PELDEBEX.Client.DragDrop
 
         #region Helpers
 
-        private static void Add(Control target, Type dataType, bool ifMove, int priority, DropEffectDelegate effect, DropActionDelegate action)
+        /// <summary>
+        /// records a supported drop; with ifTarget the control also becomes a drop target that runs it
+        /// (otherwise the control's own drag handlers ask for it)
+        /// </summary>
+        private static void Add(Control target, Type dataType, bool ifMove, bool ifTarget, int priority, DropEffectDelegate effect, DropActionDelegate action)
         {
             lock (s_drops)
             {
-                if (!s_drops.Any(d => d.Target == target))
+                if (ifTarget && !s_drops.Any(d => d.Target == target))
                 {
                     target.AllowDrop = true;
                     target.DragOver += OnDragOver;
