@@ -227,6 +227,7 @@ namespace Tests
     {
         public List<string> Keys { get; } = new List<string>();
         public List<EventArgs> Received { get; } = new List<EventArgs>();
+        public List<object> Senders { get; } = new List<object>();
 
         protected void Handle<T, K>(K key)
         {
@@ -234,6 +235,7 @@ namespace Tests
             {
                 Keys.Add(k);
                 Received.Add(e);
+                Senders.Add(sender);
                 return null;
             });
         }

@@ -39,6 +39,7 @@ namespace Tests
                     Assert.Equal("Offer v2.pdf", Ui.Names(list)[0]);
                     Assert.Equal("Offer v2.pdf", app.Form.Preview.Current.BinaryFileFriendlyName);
                     Assert.Contains(updatedRequest, background.Received.Cast<RequestEventArgs>().Select(r => r.Requests.Single().Type));
+                    Assert.Single(background.Senders.Distinct());
 
                     Actions.PerformAction<Document, StandardKeys>(module, removed, null, renamed);
                     Assert.DoesNotContain("Offer v2.pdf", Ui.Names(list));

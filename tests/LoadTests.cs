@@ -82,7 +82,9 @@ namespace Tests
                     Assert.Equal(6, Ui.Names(app.Form.LogG.TreeList).Length);
                     Assert.Equal(6, Ui.Names(app.Form.LogP.TreeList).Length);
 
-                    // an updated item is now related to the list's entity
+                    // an updated item is now related to the list's entity; lists that show no entity yet pass it by
+                    DocumentListPanelG emptyG = new DocumentListPanelG();
+                    DocumentListPanelP emptyP = new DocumentListPanelP();
                     NewEventArgs<Document> invoiceG = app.Form.LogG.TreeList.FindArgs("OpenOrder:4");
                     NewEventArgs<Document> invoiceP = app.Form.LogP.TreeList.FindArgs("Binary:4");
                     app.Server.Insert(new ItemRelation(EntityType.SubItem, 2, ItemType.OpenOrder, 4, ItemDirection.None));
@@ -90,6 +92,8 @@ namespace Tests
                     ModuleInfoCollection.DefaultModule.RaiseSupportedEvent(EventKeys.ItemUpdated, null, new ItemUpdatedEventArgs<NewEventArgs<Document>>(new List<NewEventArgs<Document>> { invoiceG }));
                     ModuleInfoCollection.DefaultModule.RaiseSupportedEvent(StandardModule.ITEM_UPDATED, null, new ItemUpdatedEventArgs<NewEventArgs<Document>>(new List<NewEventArgs<Document>> { invoiceP }));
                     Ui.WaitFor(() => Ui.Names(app.Form.ListG.TreeList).Contains("Invoice.pdf") && Ui.Names(app.Form.ListP.TreeList).Contains("Invoice.pdf"), "the lists");
+                    emptyG.Dispose();
+                    emptyP.Dispose();
                 }
             });
         }

@@ -93,7 +93,7 @@ namespace Library.BasePanels
                 NewEventArgs<T> tmpArg = args.Args[i];
                 var currentArg = m_lvwList.FindArgs(tmpArg.UID);
 
-                if (currentArg == null)
+                if (currentArg == null && m_lastRequest != null)
                 {
                     var allRelation = ServerProvider.Server.ItemRelationDB.ListAll(this.ItemType, tmpArg.Item.ItemId);
 

@@ -3,6 +3,7 @@ namespace Library.BasePanels
 {
     public class LinkWorker<T, Q> : AsyncWorker<LinkEventArgs<T, Q>, bool> where T : PELDEBEX.ServerCluster.Common.IGenericItem where Q : PELDEBEX.Client.Framework.BaseWorker.IBaseWorkerArgs
     {
+        private static readonly log4net.ILog m_logger = log4net.LogManager.GetLogger(System.Reflection.MethodBase.GetCurrentMethod().DeclaringType);
         private readonly ctrlBaseTreeList<NewEventArgs<T>> m_treeList;
         public LinkWorker(ctrlBaseTreeList<NewEventArgs<T>> treeList)
         {
@@ -43,8 +44,10 @@ namespace Library.BasePanels
                 PELDEBEX.Client.Framework.Actions.PerformAction<T, PELDEBEX.Client.Framework.Generic.StandardKeys>("Opportunity.Module.SalePreview", PELDEBEX.Client.Framework.Generic.StandardKeys.Preview, this, new NewEventArgs<T>(param.PrimaryItem, Global.LoginUserId, true));
                 return true;
             }
-            catch
+            catch (System.Exception ex)
             {
+                m_logger.Error("Failed to insert item link!", ex);
+                PELDEBEXMessageBox.Show(ex.Message, LanguageService.GetString("Common.Message.14"), MessageBoxButtons.OK, MessageBoxIcon.Warning);
                 return false;
             }
         }

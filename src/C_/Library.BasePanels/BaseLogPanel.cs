@@ -1315,7 +1315,7 @@ namespace Library.BasePanels
                 // update the request
                 items = new List<RequestInfo>();
                 items.Add(new RequestInfo(m_lvwList, RequestType.GetSelected, ItemType, current.Item.ItemId, null, current));
-                Actions.PerformAction("Background.Modules.BackgroundManager", "Background.SupportedKeys.AddRequests", typeof(T) + "Loader",
+                Actions.PerformAction("Background.Modules.BackgroundManager", "Background.SupportedKeys.AddRequests", typeof(T).Name + "Loader",
                     new RequestEventArgs(items));
             }
 
@@ -1332,7 +1332,7 @@ namespace Library.BasePanels
             // update the request
             items = new List<RequestInfo>();
             items.Add(new RequestInfo(m_lvwList, RequestType.GetHistory, ItemType, current.Item.ItemId, null, current));
-            Actions.PerformAction("Background.Modules.BackgroundManager", "Background.SupportedKeys.AddRequests", typeof(T) + "Loader",
+            Actions.PerformAction("Background.Modules.BackgroundManager", "Background.SupportedKeys.AddRequests", typeof(T).Name + "Loader",
                 new RequestEventArgs(items));
 
             return null;
@@ -1359,7 +1359,8 @@ namespace Library.BasePanels
             }
 
             // clear preview
-            Actions.PerformAction<T, StandardKeys>(m_previewModule, StandardKeys.Detach, this, null);
+            if (m_lvwList.FocusedArgs != null && m_lvwList.FocusedArgs.UID == current.UID)
+                Actions.PerformAction<T, StandardKeys>(m_previewModule, StandardKeys.Detach, this, null);
 
             // perform normal screen operations
             m_lvwList.RemoveArgs(current);
@@ -1379,6 +1380,8 @@ namespace Library.BasePanels
             if (disposing)
             {
                 LanguageService.OnLanguageChanged -= LanguageService_OnLanguageChanged;
+                ModuleInfoCollection.DefaultModule.RemoveSupportedEvent("Main.PreviewPanel.EventKeys.PreviewPanelCreated", OnPanelCreated);
+                ModuleInfoCollection.DefaultModule.RemoveSupportedEvent("Default.EventKeys.ConnectionStatus", OnConnectionStatus);
                 if (components != null)
                 {
                     components.Dispose();

@@ -90,7 +90,7 @@ namespace PELDEBEX.Library.BasePanels
             for (int i = 0; i < ev.Args.Count; i++)
             {
                 NewEventArgs<T> iev = ev.Args[i];
-                if (m_lvwList.FindArgs(iev.UID) == null)
+                if (m_lvwList.FindArgs(iev.UID) == null && m_lastRequest != null)
                 {
                     IList<ItemRelation> relationItems = ServerProvider.Server.ItemRelationDB.ListAll(ItemType, iev.Item.ItemId);
                     foreach (ItemRelation ir in relationItems)

@@ -1042,7 +1042,7 @@ protected virtual QueryParam GetLoadParam()
             else
             {
                 var list = new List<RequestInfo> { new RequestInfo(m_lvwList, RequestType.Add, ItemType, oldArgs.Item.ItemId, null, oldArgs) };
-                Actions.PerformAction(ModuleConstant.Main, ActionConstant.Request, typeof(T) + ActionConstant.Request, new RequestEventArgs(list));
+                Actions.PerformAction(ModuleConstant.Main, ActionConstant.Request, typeof(T).Name + ActionConstant.Request, new RequestEventArgs(list));
             }
 
             m_lvwList.UpdateArgs(args, false, true);
@@ -1053,7 +1053,7 @@ protected virtual QueryParam GetLoadParam()
             }
             {
                 var list = new List<RequestInfo> { new RequestInfo(m_lvwList, RequestType.Update, ItemType, oldArgs.Item.ItemId, null, oldArgs) };
-                Actions.PerformAction(ModuleConstant.Main, ActionConstant.Request, typeof(T) + ActionConstant.Request, new RequestEventArgs(list));
+                Actions.PerformAction(ModuleConstant.Main, ActionConstant.Request, typeof(T).Name + ActionConstant.Request, new RequestEventArgs(list));
 
             }
             return null;
@@ -1071,7 +1071,8 @@ protected virtual QueryParam GetLoadParam()
                 File.Delete(arg.BinaryFilePath);
                 arg.BinaryFilePath = null;
             }
-            Actions.PerformAction<T, StandardKeys>(m_previewModule, StandardKeys.Clear, this, null);
+            if ((m_lvwList.FocusedArgs != null) && (m_lvwList.FocusedArgs.UID == arg.UID))
+                Actions.PerformAction<T, StandardKeys>(m_previewModule, StandardKeys.Clear, this, null);
 
             m_lvwList.RemoveArgs(arg);
             return null;
@@ -1118,6 +1119,7 @@ protected virtual QueryParam GetLoadParam()
                 LanguageService.LanguageChanged -= OnLanguageChanged;
                 ModuleInfoCollection.DefaultModule.RemoveSupportedEvent(ModuleLogin.ConnectForm_UpdateCache,
                                                                  OnUpdateCache);
+                ModuleInfoCollection.DefaultModule.RemoveSupportedEvent(ModuleLog.LogUpdatedConnectStatus, BasePanels_UpdatedConnectStatus);
                 if (components != null)
                 {
                     components.Dispose();

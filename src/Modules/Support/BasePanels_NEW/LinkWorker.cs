@@ -12,11 +12,13 @@ using PELDEBEX.Library.ClientLibrary;
 using PELDEBEX.Library.FormLibrary;
 using PELDEBEX.ServerCluster.Common;
 using PELDEBEX.ServerCluster.Entity;
+using log4net;
 
 namespace PELDEBEX.Library.BasePanels
 {
     public class LinkWorker<T, Q> : AsyncWorker<LinkEventArgs<T, Q>, bool> where T : IGenericItem where Q : IBaseWorkerArgs
     {
+        private static readonly ILog s_log = LogManager.GetLogger(System.Reflection.MethodBase.GetCurrentMethod().DeclaringType);
         private readonly ctrlBaseTreeList<NewEventArgs<T>> m_treeList;
 
         public LinkWorker(ctrlBaseTreeList<NewEventArgs<T>> treeList)
@@ -53,8 +55,10 @@ namespace PELDEBEX.Library.BasePanels
                 Client.Framework.Actions.PerformAction<T, StandardKeys>("RefreshGroupSelectRowItemForm", StandardKeys.RefreshList, this, new NewEventArgs<T>(param.PrimaryItem, Client.Global.Global.LoginUserId, true));
                 return true;
             }
-            catch
+            catch (System.Exception ex)
             {
+                s_log.Error("Failed to link the items", ex);
+                PELDEBEXMessageBox.Show(Client.Language.LanguageService.GetString("PackageAssMsg.9"), Client.Language.LanguageService.GetString("PackageAssMsg.10"), System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Warning);
                 return false;
             }
         }

@@ -97,9 +97,12 @@ namespace PELDEBEX.Client.Framework.Default.EventArgs
         public ItemUpdatedEventArgs(List<TArgs> args, ItemUpdatedType type)
         {
             Args = args;
+            Type = type;
         }
 
         public IList<TArgs> Args { get; private set; }
+
+        public ItemUpdatedType Type { get; private set; }
     }
 
     /// <summary>
@@ -138,8 +141,11 @@ namespace PELDEBEX.Client.Framework.Default.EventArgs
     {
         public UnreadCountEventArgs(ItemType itemType, int count)
         {
+            ItemType = itemType;
             Count = count;
         }
+
+        public ItemType ItemType { get; private set; }
 
         public int Count { get; private set; }
     }

@@ -25,6 +25,8 @@ namespace PELDEBEX.Client.Framework.Generic
         public NewEventArgs(T item, int userId, bool isKnown, bool isLoaded, DateTime timestamp)
             : this(item, userId, isKnown)
         {
+            IsLoaded = isLoaded;
+            Timestamp = timestamp;
         }
 
         public T Item { get; private set; }
@@ -35,6 +37,13 @@ namespace PELDEBEX.Client.Framework.Generic
         public int UserId { get; private set; }
 
         public bool IsKnown { get; private set; }
+
+        /// <summary>
+        /// the item was loaded from the server, at Timestamp
+        /// </summary>
+        public bool IsLoaded { get; private set; }
+
+        public DateTime Timestamp { get; private set; }
 
         /// <summary>
         /// identifies the item in lists
