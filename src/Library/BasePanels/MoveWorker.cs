@@ -1,6 +1,5 @@
 using System;
 using System.Text;
-using System.Runtime.CompilerServices;
 
 using PELDEBEX.ServerCluster.Common;
 using PELDEBEX.Client.Language;
@@ -13,11 +12,9 @@ namespace PELDEBEX.Library.BasePanels
 {
     public class MoveWorker<T> : Base.ListPanel.BaseMoveWorker<DragItem<T>, NewEventArgs<T>> where T : IGenericItem
     {
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public MoveWorker(ctrlBaseTreeList<NewEventArgs<T>> treeList) : base(treeList) { }
 
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         protected override string GetDuplicateString(NewEventArgs<T> args)
         {
             return LanguageService.GetString(Constants.MsgDuplicateMoveEntry, args.Item.ItemType.ToString().GetEntityName(true, true).ToLower(),
@@ -27,7 +24,6 @@ namespace PELDEBEX.Library.BasePanels
         }
 
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         protected override string GetConfirmMoveString(NewEventArgs<T> args)
         {
             return LanguageService.GetString(Constants.MsgConfirmMoveItem, args.Item.ItemType.ToString().GetEntityName(true, true).ToLower(),
@@ -37,7 +33,6 @@ namespace PELDEBEX.Library.BasePanels
         }
 
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         protected override ItemRelation[] GetRelations(NewEventArgs<T> args)
         {
             ItemRelation[] relations;
@@ -64,7 +59,6 @@ namespace PELDEBEX.Library.BasePanels
 
         protected override TreeListHandler<NewEventArgs<T>> TreeListHandler
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get
             {
                 if (m_treeListHandler == null)

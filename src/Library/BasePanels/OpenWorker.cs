@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using log4net;
-using System.Runtime.CompilerServices;
 
 using PELDEBEX.Library.FormLibrary;
 using PELDEBEX.Client.Framework;
@@ -12,20 +11,17 @@ namespace PELDEBEX.Library.BasePanels
 {
     public class OpenWorker<T> : AsyncWorker<IList<NewEventArgs<T>>, IList<NewEventArgs<T>>> where T : IGenericItem 
     {
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public OpenWorker(string module)
         {
 
             m_module = module;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         protected override IList<NewEventArgs<T>> _Run(IList<NewEventArgs<T>> param)
         {
             return param;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         protected override IList<NewEventArgs<T>> _RunAfter(IList<NewEventArgs<T>> param)
         {
             IModule module = (ModuleInfoCollection.InstanceOf()[m_module]).PrimaryModule;

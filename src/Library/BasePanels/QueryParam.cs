@@ -1,36 +1,15 @@
-using System.Runtime.CompilerServices;
-
 using PELDEBEX.ServerCluster.Common;
 
 namespace PELDEBEX.Library.BasePanels
 {
     public class QueryParam
     {
-        public EntityBase Entity
-        {
-            [MethodImpl(MethodImplOptions.NoInlining)]
-            get;
-            [MethodImpl(MethodImplOptions.NoInlining)]
-            set;
-        }
+        public EntityBase Entity { get; set; }
 
-        public EntityBase ParentEntity
-        {
-            [MethodImpl(MethodImplOptions.NoInlining)]
-            get;
-            [MethodImpl(MethodImplOptions.NoInlining)]
-            set;
-        }
+        public EntityBase ParentEntity { get; set; }
 
-        public EntityLevel Level
-        {
-            [MethodImpl(MethodImplOptions.NoInlining)]
-            get;
-            [MethodImpl(MethodImplOptions.NoInlining)]
-            set;
-        }
+        public EntityLevel Level { get; set; }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public override bool Equals(object obj)
         {
             if (obj == this)
@@ -43,7 +22,6 @@ namespace PELDEBEX.Library.BasePanels
             return Entity == other.Entity && ParentEntity == other.ParentEntity && Level == other.Level;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public override int GetHashCode()
         {
             return string.Format("{0}~~{1}~~{2}~~{3}~~{4}", Entity.EntityType, Entity.Id, ParentEntity.EntityType, ParentEntity.Id, Level).GetHashCode();

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using log4net;
-using System.Runtime.CompilerServices;
 
 using PELDEBEX.Client.Framework.Generic;
 using PELDEBEX.Client.Language;
@@ -13,13 +12,11 @@ namespace PELDEBEX.Library.BasePanels
 {
     public class QueryWorker<T> : LoadWorker<T> where T : IGenericItem
     {
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public QueryWorker(ITreeListHost<NewEventArgs<T>> host, IBaseDB<T> itemDB, ItemType itemType) : base(host, itemDB, itemType) 
         {
             m_log = LogManager.GetLogger(System.Reflection.MethodBase.GetCurrentMethod().DeclaringType);
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         protected override IList<NewEventArgs<T>> _Run(bool isInitial)
         {
             m_log.DebugFormat("Query all items of {0}", m_itemType);

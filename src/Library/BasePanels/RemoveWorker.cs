@@ -1,5 +1,3 @@
-using System.Runtime.CompilerServices;
-
 using PELDEBEX.ServerCluster.Common;
 using PELDEBEX.Client.Access.Proxy;
 using PELDEBEX.Client.Language;
@@ -10,7 +8,6 @@ using PELDEBEX.Client.Framework.Generic;
 namespace PELDEBEX.Library.BasePanels
 {
     public class RemoveWorker<T> : Library.BaseWorker.RemoveWorker<NewEventArgs<T>> where T : IGenericItem {
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public RemoveWorker(ctrlBaseTreeList<NewEventArgs<T>> treeList, ItemType itemType) {
 
             m_treeList = treeList;
