@@ -90,12 +90,12 @@ namespace Library.BasePanels
 
             for (int i = 0; i < args.Args.Count; i++)
             {
-                NewEventArgs<T> tmpArg = args.Args[i];
-                var currentArg = m_lvwList.FindArgs(tmpArg.UID);
+                NewEventArgs<T> updatedArg = args.Args[i];
+                var currentArg = m_lvwList.FindArgs(updatedArg.UID);
 
                 if (currentArg == null && m_lastRequest != null)
                 {
-                    var allRelation = ServerProvider.Server.ItemRelationDB.ListAll(this.ItemType, tmpArg.Item.ItemId);
+                    var allRelation = ServerProvider.Server.ItemRelationDB.ListAll(this.ItemType, updatedArg.Item.ItemId);
 
                     foreach (var relation in allRelation)
                     {

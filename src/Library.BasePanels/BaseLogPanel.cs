@@ -1107,7 +1107,7 @@ namespace Library.BasePanels
         /// </summary>
         protected void CustomizeProgressColumn(string columnName, string caption)
         {
-            var itemCedit = new RepositoryItemProgressBar()
+            var columnEdit = new RepositoryItemProgressBar()
             {
                 BorderStyle = BorderStyles.NoBorder,
                 Name = "progress_" + columnName,
@@ -1118,7 +1118,7 @@ namespace Library.BasePanels
             };
 
             m_lvwList.Columns[columnName].Caption = caption;
-            m_lvwList.Columns[columnName].ColumnEdit = itemCedit;
+            m_lvwList.Columns[columnName].ColumnEdit = columnEdit;
             m_lvwList.Columns[columnName].Width = 60;
             m_lvwList.Columns[columnName].OptionsColumn.AllowEdit = false;
             m_lvwList.Columns[columnName].OptionsColumn.AllowFocus = false;
@@ -1136,15 +1136,15 @@ namespace Library.BasePanels
         /// </summary>
         protected void CustomizeImageListColumn(string columnName, ImageList images, IEnumerable<ImageComboBoxItem> items, string caption)
         {
-            RepositoryItemImageComboBox itemCedit = new RepositoryItemImageComboBox()
+            RepositoryItemImageComboBox columnEdit = new RepositoryItemImageComboBox()
             {
                 BorderStyle = BorderStyles.NoBorder,
                 Name = "picNote_" + columnName
             };
-            itemCedit.Items.AddRange(items.ToArray());
-            itemCedit.SmallImages = images;
+            columnEdit.Items.AddRange(items.ToArray());
+            columnEdit.SmallImages = images;
 
-            m_lvwList.Columns[columnName].ColumnEdit = itemCedit;
+            m_lvwList.Columns[columnName].ColumnEdit = columnEdit;
             m_lvwList.Columns[columnName].Caption = caption;
             m_lvwList.Columns[columnName].OptionsColumn.AllowEdit = false;
             m_lvwList.Columns[columnName].OptionsColumn.AllowFocus = false;
@@ -1162,14 +1162,14 @@ namespace Library.BasePanels
         /// </summary>
         protected void CustomizeComboListColumn(string columnName, IEnumerable<ComboBoxItem> items, string caption)
         {
-            RepositoryItemComboBox itemCedit = new RepositoryItemComboBox()
+            RepositoryItemComboBox columnEdit = new RepositoryItemComboBox()
             {
                 BorderStyle = BorderStyles.NoBorder,
                 Name = "picNote_" + columnName
             };
-            itemCedit.Items.AddRange(items.ToArray());
+            columnEdit.Items.AddRange(items.ToArray());
 
-            m_lvwList.Columns[columnName].ColumnEdit = itemCedit;
+            m_lvwList.Columns[columnName].ColumnEdit = columnEdit;
             m_lvwList.Columns[columnName].Caption = caption;
             m_lvwList.Columns[columnName].OptionsColumn.AllowEdit = false;
             m_lvwList.Columns[columnName].OptionsColumn.AllowFocus = false;

@@ -23,20 +23,20 @@ namespace Library.BasePanels.Components
 
         protected override ItemRelation[] GetRelations(NewEventArgs<T> args)
         {
-            ItemRelation[] tmp;
+            ItemRelation[] relations;
             if (m_associateArgs.Parent != null && m_associateArgs.Parent.EntityType == (EntityType)EntityType.Sale)
             {
-                tmp = new ItemRelation[2];
-                tmp[0] = new ItemRelation(m_associateArgs.Parent.EntityType, m_associateArgs.Parent.Id, ItemType.OpenOrder, args.Item.ItemId, args.ItemDirection);
-                tmp[1] = new ItemRelation(m_associateArgs.MoveToEntity.EntityType, m_associateArgs.MoveToEntity.Id, ItemType.OpenOrder, args.Item.ItemId, args.ItemDirection);
+                relations = new ItemRelation[2];
+                relations[0] = new ItemRelation(m_associateArgs.Parent.EntityType, m_associateArgs.Parent.Id, ItemType.OpenOrder, args.Item.ItemId, args.ItemDirection);
+                relations[1] = new ItemRelation(m_associateArgs.MoveToEntity.EntityType, m_associateArgs.MoveToEntity.Id, ItemType.OpenOrder, args.Item.ItemId, args.ItemDirection);
             }
             else
             {
-                tmp = new ItemRelation[1];
-                tmp[0] = new ItemRelation(m_associateArgs.MoveToEntity.EntityType, m_associateArgs.MoveToEntity.Id, ItemType.OpenOrder, args.Item.ItemId, args.ItemDirection);
+                relations = new ItemRelation[1];
+                relations[0] = new ItemRelation(m_associateArgs.MoveToEntity.EntityType, m_associateArgs.MoveToEntity.Id, ItemType.OpenOrder, args.Item.ItemId, args.ItemDirection);
             }
 
-            return tmp;
+            return relations;
         }
 
         protected override TreeListHandler<NewEventArgs<T>> TreeListHandler

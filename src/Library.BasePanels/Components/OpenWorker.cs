@@ -40,11 +40,11 @@ namespace Library.BasePanels.Components
 
         protected override IList<NewEventArgs<T>> _RunAfter(IList<NewEventArgs<T>> param)
         {
-            IModule bmw = ModuleInfoCollection.InstanceOf()[this.m_module].PrimaryModule;
-            if (bmw == null)
-                bmw = ModuleInfoCollection.InstanceOf()[this.m_module].CreateModule(true);
+            IModule module = ModuleInfoCollection.InstanceOf()[this.m_module].PrimaryModule;
+            if (module == null)
+                module = ModuleInfoCollection.InstanceOf()[this.m_module].CreateModule(true);
             foreach (NewEventArgs<T> args in param)
-                bmw.PerformAction<T, StandardKeys>(StandardKeys.Open, this, args);
+                module.PerformAction<T, StandardKeys>(StandardKeys.Open, this, args);
 
             return base._RunAfter(param);
         }

@@ -45,14 +45,14 @@ namespace Library.BasePanels.Components
             if (!isInitial)
                 TreeList.ResetAll();
 
-            var tmp = LoadDB(Constants.SqlMinimumDateTime);
+            var list = LoadDB(Constants.SqlMinimumDateTime);
 
-            if (tmp == null || tmp.Count == 0)
-                return tmp;
+            if (list == null || list.Count == 0)
+                return list;
 
             m_logger.DebugFormat("Queried {0}.", this.m_itemType);
 
-            return tmp;
+            return list;
         }
     }
 }

@@ -32,7 +32,7 @@ namespace PELDEBEX.Library.BasePanels
         protected string m_listModule;
         protected string m_logModule;
 
-        private static readonly ILog logg_er = LogManager.GetLogger(MethodBase.GetCurrentMethod().DeclaringType);
+        private static readonly ILog s_log = LogManager.GetLogger(MethodBase.GetCurrentMethod().DeclaringType);
 
         private DevExpress.XtraEditors.SplitterControl m_sptPreview;
         private DevExpress.XtraEditors.PanelControl m_pnlPreview;
@@ -45,8 +45,8 @@ namespace PELDEBEX.Library.BasePanels
 
         private System.ComponentModel.IContainer components = null;
 
-        protected BaseListPanel(IBaseDB<T> database, int iconIndex, string viewModule, string logModule, string listModule, string previewModel)
-            : base(database, iconIndex, viewModule, previewModel)
+        protected BaseListPanel(IBaseDB<T> database, int iconIndex, string viewModule, string logModule, string listModule, string previewModule)
+            : base(database, iconIndex, viewModule, previewModule)
         {
             InitializeComponent();
             InitializePreview();
@@ -54,7 +54,7 @@ namespace PELDEBEX.Library.BasePanels
             m_listModule = listModule;
             m_logModule = logModule;
 
-            InitDrop<T>(OnDrop, OnMaintDrop);
+            InitDrop<T>(OnDrop, OnMoveDrop);
         }
 
         protected override void DisposeModule()
@@ -152,7 +152,7 @@ namespace PELDEBEX.Library.BasePanels
             }
             catch (Exception ex)
             {
-                logg_er.Error(string.Format(LanguageConstKey.ExceptionRefreshing, ItemName.ToLower()), ex);
+                s_log.Error(string.Format(LanguageConstKey.ExceptionRefreshing, ItemName.ToLower()), ex);
             }
         }
 
@@ -193,7 +193,7 @@ namespace PELDEBEX.Library.BasePanels
             }
             catch (Exception ex)
             {
-                logg_er.Error(LanguageConstKey.CannotAddItemToList, ex);
+                s_log.Error(LanguageConstKey.CannotAddItemToList, ex);
                 
                 PELDEBEXMessageBox.Show(
                     LanguageConstKey.ErrorOccured, 
@@ -285,7 +285,7 @@ namespace PELDEBEX.Library.BasePanels
             return DragDropEffects.Copy;
         }
 
-        private void OnMaintDrop(object args, IDragParam param)
+        private void OnMoveDrop(object args, IDragParam param)
         {
             DragItem<T> dragItem = (DragItem<T>)args;
             IEntityItem destEntity, parentEntity;

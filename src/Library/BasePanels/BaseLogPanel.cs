@@ -190,7 +190,7 @@ namespace PELDEBEX.Library.BasePanels
                     m_refreshWorker.WorkerCompleted += LoadWorker_WorkerCompleted;
                     m_refreshWorker.Run(false, true, false, Global.FrmMain);
 
-                    TimeCounter.ResetCount();
+                    CountWorker.ResetCount();
                 }
                 catch (Exception ex)
                 {
@@ -212,12 +212,12 @@ namespace PELDEBEX.Library.BasePanels
         {
             if (!success)
                 return;
-            BeginInvoke(new MethodInvoker(FinnishLoadData));
+            BeginInvoke(new MethodInvoker(FinishLoadData));
         }
 
         #region update connect status form
 
-        private EventArgs BasePanels_UpdatedConnectStatus(string e, object o, EventArgs arg)
+        private EventArgs BasePanels_UpdatedConnectStatus(string key, object sender, EventArgs e)
         {
             Preview();
             OnSelectionChanged(this, null);
@@ -388,7 +388,7 @@ namespace PELDEBEX.Library.BasePanels
             get { return m_logger; }
             private set { m_logger = value; }
         }
-        private CountWorker<NewEventArgs<T>> TimeCounter { get; set; }
+        private CountWorker<NewEventArgs<T>> CountWorker { get; set; }
 
         protected IClientImpl Server
         {
@@ -460,8 +460,8 @@ namespace PELDEBEX.Library.BasePanels
             try
             {
                 SetColName();
-                TimeCounter = new CountWorker<NewEventArgs<T>>(ItemType, m_lvwList);
-                TimeCounter.ResetCount();
+                CountWorker = new CountWorker<NewEventArgs<T>>(ItemType, m_lvwList);
+                CountWorker.ResetCount();
 
                 m_lvwList.MoveFocusToTop();
                 m_lvwList.RefreshFilter();
@@ -638,21 +638,21 @@ namespace PELDEBEX.Library.BasePanels
                 m_commandStatus.Add(subButton, subCommand.CanExecute);
             }
 
-            foreach (var command1 in subButtons.Keys)
+            foreach (var subCommand in subButtons.Keys)
             {
-                var subButton = subButtons[command1];
+                var subButton = subButtons[subCommand];
                 subButton.ItemClick += (sender, e) =>
                 {
-                    var controlsTag = (BarCheckItem)e.Item;
-                    var tag = (CommandInfo)controlsTag.Tag;
+                    var clickedItem = (BarCheckItem)e.Item;
+                    var clickedCommand = (CommandInfo)clickedItem.Tag;
                     if (!multiSelect)
                     {
-                        if (!controlsTag.Checked)
+                        if (!clickedItem.Checked)
                         {
-                            controlsTag.Checked = true;
+                            clickedItem.Checked = true;
                             return;
                         }
-                        foreach (var control in subButtons.Values.Where(control => control != controlsTag))
+                        foreach (var control in subButtons.Values.Where(control => control != clickedItem))
                         {
                             control.Checked = false;
                         }
@@ -662,8 +662,8 @@ namespace PELDEBEX.Library.BasePanels
                         Cursor.Current = Cursors.WaitCursor;
                         try
                         {
-                            if (controlsTag.Enabled)
-                                tag.OnExecute(controlsTag, m_commandText[controlsTag].AccessRight);
+                            if (clickedItem.Enabled)
+                                clickedCommand.OnExecute(clickedItem, m_commandText[clickedItem].AccessRight);
                         }
                         finally
                         {
@@ -734,17 +734,17 @@ namespace PELDEBEX.Library.BasePanels
 
         #region Events
 
-        private void OnFocusItem(object e, FocusedNodeChangedEventArgs o)
+        private void OnFocusItem(object sender, FocusedNodeChangedEventArgs e)
         {
             Preview();
         }
 
-        private void OnSelectionChanged(object e, EventArgs o)
+        private void OnSelectionChanged(object sender, EventArgs e)
         {
             UpdateStatus();
         }
 
-        void OnKeyOpen(object e, IList<NewEventArgs<T>> objects, KeyEventArgs o)
+        void OnKeyOpen(object sender, IList<NewEventArgs<T>> objects, KeyEventArgs e)
         {
             Cursor current = Cursor.Current;
             Cursor.Current = Cursors.WaitCursor;
@@ -759,7 +759,7 @@ namespace PELDEBEX.Library.BasePanels
             }
         }
 
-        void OnKeyDelete(object e, IList<NewEventArgs<T>> objects, KeyEventArgs o)
+        void OnKeyDelete(object sender, IList<NewEventArgs<T>> objects, KeyEventArgs e)
         {
             Cursor current = Cursor.Current;
             Cursor.Current = Cursors.WaitCursor;
@@ -774,7 +774,7 @@ namespace PELDEBEX.Library.BasePanels
             }
         }
 
-        void OnHighlightedNodesChanged(object e, IList<NewEventArgs<T>> objects, KeyEventArgs o)
+        void OnHighlightedNodesChanged(object sender, IList<NewEventArgs<T>> objects, KeyEventArgs e)
         {
             var list = new List<NewEventArgs<T>>();
             for (int i = 0; i < objects.Count; i++)
@@ -1306,7 +1306,7 @@ protected virtual QueryParam GetLoadParam()
         {
             RefreshData();
         }
-        private void FinnishLoadData()
+        private void FinishLoadData()
         {
             UpdateStatus();
             m_lvwList.MoveFocusToTop();

@@ -74,12 +74,12 @@ namespace PELDEBEX.Library.BasePanels
             return null;
         }
 
-        private void Associate(IEntityItem e, IEntityItem o, NewEventArgs<T> args)
+        private void Associate(IEntityItem entity, IEntityItem parent, NewEventArgs<T> args)
         {
             if (m_firsttime)
             {
                 m_firsttime = false;
-                if (PELDEBEXMessageBox.Show(m_param.Items.Length == 1 ? Client.Language.LanguageService.GetString("PackageAssMsg.1", new object[] { Entity.GetEntityName(args.Item.ItemType.ToString(), true, true).ToLower(), Format.FormatSubject(args.Item.BinaryFileFriendlyName), Entity.GetEntityName(e.EntityType, true, true).ToLower(), e.Name }) : Client.Language.LanguageService.GetString("PackageAssMsg.3", new object[] { m_param.Items.Length, Entity.GetEntityName(args.Item.ItemType.ToString(), true, true).ToLower(), Entity.GetEntityName(e.EntityType, true, true).ToLower(), e.Name }), m_param.Items.Length == 1 ? Client.Language.LanguageService.GetString("PackageAssMsg.2") : Client.Language.LanguageService.GetString("PackageAssMsg.4"), System.Windows.Forms.MessageBoxButtons.YesNo, System.Windows.Forms.MessageBoxIcon.Question) != System.Windows.Forms.DialogResult.Yes)
+                if (PELDEBEXMessageBox.Show(m_param.Items.Length == 1 ? Client.Language.LanguageService.GetString("PackageAssMsg.1", new object[] { Entity.GetEntityName(args.Item.ItemType.ToString(), true, true).ToLower(), Format.FormatSubject(args.Item.BinaryFileFriendlyName), Entity.GetEntityName(entity.EntityType, true, true).ToLower(), entity.Name }) : Client.Language.LanguageService.GetString("PackageAssMsg.3", new object[] { m_param.Items.Length, Entity.GetEntityName(args.Item.ItemType.ToString(), true, true).ToLower(), Entity.GetEntityName(entity.EntityType, true, true).ToLower(), entity.Name }), m_param.Items.Length == 1 ? Client.Language.LanguageService.GetString("PackageAssMsg.2") : Client.Language.LanguageService.GetString("PackageAssMsg.4"), System.Windows.Forms.MessageBoxButtons.YesNo, System.Windows.Forms.MessageBoxIcon.Question) != System.Windows.Forms.DialogResult.Yes)
                 {
                     m_addlink = false;  // need to return when user say no.
                     return;
@@ -89,16 +89,16 @@ namespace PELDEBEX.Library.BasePanels
 
             // ItemRelation for primary item and itself.
             ItemRelation[] itemRelations;
-            if (o != null && o.EntityType == EntityType.Part)
+            if (parent != null && parent.EntityType == EntityType.Part)
             {
                 itemRelations = new[] {
-                        new ItemRelation(o.EntityType, o.Id, m_itemType, args.Item.ItemId, args.ItemDirection),
-                        new ItemRelation(e.EntityType, e.Id, m_itemType, args.Item.ItemId, args.ItemDirection)
+                        new ItemRelation(parent.EntityType, parent.Id, m_itemType, args.Item.ItemId, args.ItemDirection),
+                        new ItemRelation(entity.EntityType, entity.Id, m_itemType, args.Item.ItemId, args.ItemDirection)
                     };
             }
             else
             {
-                itemRelations = new[] { new ItemRelation(e.EntityType, e.Id, m_itemType, args.Item.ItemId, args.ItemDirection) };
+                itemRelations = new[] { new ItemRelation(entity.EntityType, entity.Id, m_itemType, args.Item.ItemId, args.ItemDirection) };
             }
 
             bool ifExist = true;
@@ -121,7 +121,7 @@ namespace PELDEBEX.Library.BasePanels
             }
             if (ifExist)
             {
-                PELDEBEXMessageBox.Show(Client.Language.LanguageService.GetString("PackageAssMsg.7", new object[] { Entity.GetEntityName(args.Item.ItemType.ToString(), true, true).ToLower(), Format.FormatSubject(args.Item.BinaryFileFriendlyName), Entity.GetEntityName(e.EntityType, true, true).ToLower(), e.Name }), Client.Language.LanguageService.GetString("PackageAssMsg.8"), System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Warning);
+                PELDEBEXMessageBox.Show(Client.Language.LanguageService.GetString("PackageAssMsg.7", new object[] { Entity.GetEntityName(args.Item.ItemType.ToString(), true, true).ToLower(), Format.FormatSubject(args.Item.BinaryFileFriendlyName), Entity.GetEntityName(entity.EntityType, true, true).ToLower(), entity.Name }), Client.Language.LanguageService.GetString("PackageAssMsg.8"), System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Warning);
             }
             else if (m_addlink)
             {

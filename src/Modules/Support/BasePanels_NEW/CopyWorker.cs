@@ -31,7 +31,7 @@ namespace PELDEBEX.Library.BasePanels
             return "";
         }
 
-        private void FileTranferHandler(object sender, FileTransferEventArgs e)
+        private void FileTransferHandler(object sender, FileTransferEventArgs e)
         {
             OnWorkerProgress(e.BytesTransferred, e.BytesTotal, e.Message);
         }
@@ -42,13 +42,13 @@ namespace PELDEBEX.Library.BasePanels
 
         protected override DataObject GetDragObj(IList<NewEventArgs<T>> args)
         {
-            NewEventArgs<T>[] argss = new NewEventArgs<T>[args.Count];
+            NewEventArgs<T>[] items = new NewEventArgs<T>[args.Count];
             for (int i = 0; i < args.Count; i++)
-                argss[i] = args[i];
-            var dratItem = new DragItem<T>(m_module, argss, m_fromEntity, DragDropAction.Drop);
+                items[i] = args[i];
+            var dragItem = new DragItem<T>(m_module, items, m_fromEntity, DragDropAction.Drop);
 
             var dataObj = new System.Windows.Forms.DataObject();
-            dataObj.SetData(typeof(DragItem<T>), dratItem);
+            dataObj.SetData(typeof(DragItem<T>), dragItem);
             return dataObj;
         }
 
