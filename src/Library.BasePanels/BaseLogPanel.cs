@@ -616,9 +616,9 @@ namespace Library.BasePanels
             foreach (BarButtonItem button in m_buttonRegistry.Keys)
             {
                 // get path to this child panel
-                string[] str = m_buttonRegistry[button];
-                button.Caption = LanguageService.GetString(str[0]);
-                button.Hint = LanguageService.GetString(str[1]);
+                string[] ids = m_buttonRegistry[button];
+                button.Caption = LanguageService.GetString(ids[0]);
+                button.Hint = LanguageService.GetString(ids[1]);
             }
 
             // set column names
@@ -1295,7 +1295,7 @@ namespace Library.BasePanels
             if(args.UserId != PELDEBEX.Client.Global.Global.LoginUserId)
                 return null;
 
-            var current = m_lvwList.FindArgs(args.UID) as NewEventArgs<T>;
+            var current = m_lvwList.FindArgs(args.UID);
 
             // do not exists
             if (current == null)
@@ -1344,7 +1344,7 @@ namespace Library.BasePanels
         protected EventArgs OnItemRemoved(string key, object sender, EventArgs e)
         {
             var args = (NewEventArgs<T>)e;
-            var current = m_lvwList.FindArgs(args.UID) as NewEventArgs<T>;
+            var current = m_lvwList.FindArgs(args.UID);
 
             // do not exists
             if (current == null)

@@ -13,15 +13,13 @@ namespace Library.BasePanels
         protected override IList<NewEventArgs<T>> LoadDB(DateTime fromTimestamp)
         {
             IList<T> items = m_itemDB.ReadAll(Global.LoginUserId, fromTimestamp);
-            var retValue = items.Select(t => GetArgs(t)).ToList();
-            return retValue;
+            return items.Select(t => GetArgs(t)).ToList();
         }
 
 
         public virtual NewEventArgs<T> GetArgs(T item)
         {
-            NewEventArgs<T> args = new NewEventArgs<T>(item, Global.LoginUserId, item.IsKnown, true, item.ItemTimestamp);
-            return args;
+            return new NewEventArgs<T>(item, Global.LoginUserId, item.IsKnown, true, item.ItemTimestamp);
         }
 
     }

@@ -17,14 +17,13 @@ namespace Library.BasePanels.Components
         protected override string GetConfirmMoveString(NewEventArgs<T> args)
         {
             string itemName = typeof(T).Name;
-            string prompt = string.Format(LanguageService.GetString("DragDrop.ConfirmMovePrompt." + itemName), args.Item.BinaryFileFriendlyName, Entity.GetCurrentEntityName(this.m_associateArgs.MoveToEntity.EntityType, true, false), this.m_associateArgs.MoveToEntity.Name);
-            return prompt;
+            return string.Format(LanguageService.GetString("DragDrop.ConfirmMovePrompt." + itemName), args.Item.BinaryFileFriendlyName, Entity.GetCurrentEntityName(this.m_associateArgs.MoveToEntity.EntityType, true, false), this.m_associateArgs.MoveToEntity.Name);
         }
 
         protected override ItemRelation[] GetRelations(NewEventArgs<T> args)
         {
             ItemRelation[] relations;
-            if (m_associateArgs.Parent != null && m_associateArgs.Parent.EntityType == (EntityType)EntityType.Sale)
+            if (m_associateArgs.Parent != null && m_associateArgs.Parent.EntityType == EntityType.Sale)
             {
                 relations = new ItemRelation[2];
                 relations[0] = new ItemRelation(m_associateArgs.Parent.EntityType, m_associateArgs.Parent.Id, ItemType.OpenOrder, args.Item.ItemId, args.ItemDirection);

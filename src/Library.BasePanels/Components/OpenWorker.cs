@@ -15,8 +15,7 @@ namespace Library.BasePanels.Components
 
         protected override IList<NewEventArgs<T>> _Run(IList<NewEventArgs<T>> downloadArgs)
         {
-            IList<NewEventArgs<T>> rtn = base._Run(downloadArgs);
-            return rtn;
+            return base._Run(downloadArgs);
         }
 
         int CheckOut(int noteItemId)

@@ -314,8 +314,7 @@ namespace PELDEBEX.Library.BasePanels
                 return;
             }
 
-            PELDEBEX.Client.Framework.Generic.NewEventArgs<T>[] dragItems =
-                (PELDEBEX.Client.Framework.Generic.NewEventArgs<T>[])args;
+            NewEventArgs<T>[] dragItems = (NewEventArgs<T>[])args;
             AssociateEventArgs<T> e = new AssociateEventArgs<T>(m_listModule,
                 dragItems, this.m_lastRequest.Entities[0].EntityType,
                 this.m_lastRequest.Entities[0], this.m_lastRequest.ParentEntity.EntityType,

@@ -316,8 +316,7 @@ namespace PELDEBEX.Library.BasePanels
 
         protected void Remove()
         {
-            bool removeFileOnDisk = OnRemove();
-            if (!removeFileOnDisk)
+            if (!OnRemove())
             {
                 return;
             }
@@ -516,36 +515,36 @@ namespace PELDEBEX.Library.BasePanels
         }
 
         protected BarButtonItem AddCommandButton(string captionId, string hintId, int iconIndex, bool showCaption, bool beginGroup, Action onExecute, Action<BarItem, AccessRight> canExecute, AccessRight accessRight = AccessRight.Noaccess)
+        {
+            BarButtonItem button = new BarButtonItem();
+            if (!string.IsNullOrEmpty(captionId))
+                button.Caption = LanguageService.GetString(captionId);
+            button.Hint = LanguageService.GetString(hintId);
+            button.ImageIndex = iconIndex;
+            button.ItemClick += delegate(object sender, ItemClickEventArgs e)
             {
-                BarButtonItem button = new BarButtonItem();
-                if (!string.IsNullOrEmpty(captionId))
-                    button.Caption = LanguageService.GetString(captionId);
-                button.Hint = LanguageService.GetString(hintId);
-                button.ImageIndex = iconIndex;
-                button.ItemClick += delegate(object sender, ItemClickEventArgs e)
+                Cursor current = Cursor.Current;
+                Cursor.Current = Cursors.WaitCursor;
+                try
                 {
-                    Cursor current = Cursor.Current;
-                    Cursor.Current = Cursors.WaitCursor;
-                    try
-                    {
-                        if (button.Enabled)
-                            onExecute();
-                    }
-                    finally
-                    {
-                        Cursor.Current = current;
-                    }
-                };
-                m_barManager.Items.Add(button);
-                var link = new LinkPersistInfo(BarLinkUserDefines.PaintStyle, button, showCaption ? BarItemPaintStyle.CaptionGlyph : BarItemPaintStyle.Standard);
-                link.BeginGroup = beginGroup;
-                bar1.LinksPersistInfo.Add(link);
-                
-                popupMenu.ItemLinks.Add(button);
-                m_commandText.Add(button, new CommandText { CaptionId = captionId, HintId = hintId, AccessRight = accessRight });
-                m_commandStatus.Add(button, canExecute);
-                return button;
-            }
+                    if (button.Enabled)
+                        onExecute();
+                }
+                finally
+                {
+                    Cursor.Current = current;
+                }
+            };
+            m_barManager.Items.Add(button);
+            var link = new LinkPersistInfo(BarLinkUserDefines.PaintStyle, button, showCaption ? BarItemPaintStyle.CaptionGlyph : BarItemPaintStyle.Standard);
+            link.BeginGroup = beginGroup;
+            bar1.LinksPersistInfo.Add(link);
+            
+            popupMenu.ItemLinks.Add(button);
+            m_commandText.Add(button, new CommandText { CaptionId = captionId, HintId = hintId, AccessRight = accessRight });
+            m_commandStatus.Add(button, canExecute);
+            return button;
+        }
 
 
         protected BarEditItem AddCommandCheckedComboBoxList(string[] items, string captionId, string hintId, int iconIndex, bool showCaption, bool beginGroup, string editValue, Action onExecute, Action<BarItem, AccessRight> canExecute, AccessRight accessRight = AccessRight.Noaccess)
@@ -620,7 +619,7 @@ namespace PELDEBEX.Library.BasePanels
             var subButtons = new Dictionary<CommandInfo, BarCheckItem>();
             foreach (var subCommand in subCommands)
             {
-               var subButton = new BarCheckItem();
+                var subButton = new BarCheckItem();
                 if (subCommand.EditValue != null && subCommand.EditValue.GetType() == typeof(bool))
                     subButton.Checked = (bool)subCommand.EditValue;
                 subButton.Caption = LanguageService.GetString(subCommand.CaptionId);
@@ -658,17 +657,17 @@ namespace PELDEBEX.Library.BasePanels
                         }
                     }
                     
-                   Cursor current = Cursor.Current;
-                        Cursor.Current = Cursors.WaitCursor;
-                        try
-                        {
-                            if (clickedItem.Enabled)
-                                clickedCommand.OnExecute(clickedItem, m_commandText[clickedItem].AccessRight);
-                        }
-                        finally
-                        {
-                            Cursor.Current = current;
-                        }
+                    Cursor current = Cursor.Current;
+                    Cursor.Current = Cursors.WaitCursor;
+                    try
+                    {
+                        if (clickedItem.Enabled)
+                            clickedCommand.OnExecute(clickedItem, m_commandText[clickedItem].AccessRight);
+                    }
+                    finally
+                    {
+                        Cursor.Current = current;
+                    }
                 };
             }
             return button;
@@ -818,29 +817,29 @@ namespace PELDEBEX.Library.BasePanels
         #endregion
 
         #region GetData, LoadWorker
-    
-public virtual bool IsArgsVisible(NewEventArgs<T> args)
-{
-    return args.IsKnown;
-}
 
-public virtual bool IsFilteringAllowed()
-{
-    return false;
-}
+        public virtual bool IsArgsVisible(NewEventArgs<T> args)
+        {
+            return args.IsKnown;
+        }
 
-protected virtual LoadWorker<T> GetLoadWorker()
-{
-    return new LoadWorker<T>(this, m_dbProxy, ItemType);
-}
+        public virtual bool IsFilteringAllowed()
+        {
+            return false;
+        }
 
-protected virtual QueryParam GetLoadParam()
-{
-    return null;
-}
+        protected virtual LoadWorker<T> GetLoadWorker()
+        {
+            return new LoadWorker<T>(this, m_dbProxy, ItemType);
+        }
+
+        protected virtual QueryParam GetLoadParam()
+        {
+            return null;
+        }
 
 
-#endregion
+        #endregion
 
         #region GridView Custom column
 

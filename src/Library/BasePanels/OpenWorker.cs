@@ -24,9 +24,9 @@ namespace PELDEBEX.Library.BasePanels
 
         protected override IList<NewEventArgs<T>> _RunAfter(IList<NewEventArgs<T>> param)
         {
-            IModule module = (ModuleInfoCollection.InstanceOf()[m_module]).PrimaryModule;
+            IModule module = ModuleInfoCollection.InstanceOf()[m_module].PrimaryModule;
             if (module == null)
-                module = (ModuleInfoCollection.InstanceOf()[m_module]).CreateModule(true);
+                module = ModuleInfoCollection.InstanceOf()[m_module].CreateModule(true);
             foreach (NewEventArgs<T> arg in param)
                 module.PerformAction(StandardKeys.Properties, this, arg);
             return base._RunAfter(param);

@@ -27,15 +27,12 @@ namespace PELDEBEX.Library.BasePanels
         protected override IList<NewEventArgs<T>> LoadDB(DateTime fromTimestamp)
         {
             IList<T> items = m_itemDB.ReadAll(Global.LoginUserId, fromTimestamp);
-            List<NewEventArgs<T>> ret = items.Select(item => GetArgs(item)).ToList();
-            return ret;
+            return items.Select(item => GetArgs(item)).ToList();
         }
 
         public virtual NewEventArgs<T> GetArgs(T item)
         {
-            var ret = new NewEventArgs<T>(item, Global.LoginUserId, item.IsKnown, true, item.ItemTimestamp);
-
-            return ret;
+            return new NewEventArgs<T>(item, Global.LoginUserId, item.IsKnown, true, item.ItemTimestamp);
         }
     }
 }
