@@ -19,7 +19,7 @@ using Xunit;
 namespace Tests
 {
     /// <summary>
-    /// jobs 5-10: commands, language, open, remove, copy and mark read
+    /// commands, language, open, remove, copy and mark read
     /// </summary>
     public class CommandTests
     {

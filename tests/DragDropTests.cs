@@ -11,7 +11,7 @@ using Xunit;
 namespace Tests
 {
     /// <summary>
-    /// jobs 11-14 and 19: preview, associate by drop, move by drag, drag over, drag source
+    /// preview, associate by drop, move by drag, drag over, drag source
     /// </summary>
     public class DragDropTests
     {

@@ -11,7 +11,7 @@ using Xunit;
 namespace Tests
 {
     /// <summary>
-    /// job 4: items created, updated and removed elsewhere
+    /// items created, updated and removed elsewhere
     /// </summary>
     public class ItemEventTests
     {

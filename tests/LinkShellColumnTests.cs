@@ -21,7 +21,7 @@ using Xunit;
 namespace Tests
 {
     /// <summary>
-    /// jobs 15, 17 and 18: links, showing an entity in the shell, column helpers
+    /// links, showing an entity in the shell, column helpers
     /// </summary>
     public class LinkShellColumnTests
     {

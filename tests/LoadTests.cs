@@ -12,7 +12,7 @@ using Xunit;
 namespace Tests
 {
     /// <summary>
-    /// jobs 1-3 and 16: loading, reloading and querying the lists
+    /// loading, reloading and querying the lists
     /// </summary>
     public class LoadTests
     {

@@ -17,7 +17,7 @@ using Xunit;
 namespace Tests
 {
     /// <summary>
-    /// the rules, branches and error paths the jobs rest on
+    /// the rules, branches and error paths the panels rest on
     /// </summary>
     public class RuleTests
     {
