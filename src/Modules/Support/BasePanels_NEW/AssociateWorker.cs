@@ -68,7 +68,7 @@ namespace PELDEBEX.Library.BasePanels
             {
                 TreeListHandler.Update(m_updateList, true, false);
                 ItemUpdatedEventArgs<NewEventArgs<T>> eventArgs = new ItemUpdatedEventArgs<NewEventArgs<T>>(m_updateList, ItemUpdatedType.NewItem);
-                ModuleInfoCollection.DefaultModule.RaiseSupportedEvent("ItemUpdated", m_treeList, eventArgs);
+                ModuleInfoCollection.DefaultModule.RaiseSupportedEvent(StandardModule.ITEM_UPDATED, m_treeList, eventArgs);
             }
 
             return null;
